@@ -1,0 +1,8 @@
+namespace VehicleHelper;
+
+/// <summary>
+/// One entry of <see cref="AIFileListResult.Items"/>.
+/// </summary>
+public class FileListItem
+{
+}
