@@ -77,7 +77,8 @@ public class TerminalScreenModelTests
         screen.Resize(10, 2);
         Assert.Equal((20, 5), (screen.Cols, screen.Rows));
         Assert.Equal("abcdefghijklmnopqrst", screen.GetVisibleText());
-        Assert.Equal(1, screen.GetVisibleSnapshot().CursorRowFromTail - 4);
+        TerminalVisibleSnapshot cursor = screen.GetVisibleSnapshot();
+        Assert.Equal((5, 20), (cursor.CursorRowFromTail, cursor.CursorCol));
 
         screen.Apply("\x1b[?2026h");
         screen.Resize(40, 6);
