@@ -84,6 +84,7 @@ public class InternetRelayStatus
         InternetRelayStatus clone = (InternetRelayStatus)MemberwiseClone();
         clone.ProxyEndpoints = ProxyEndpoints.ToArray();
         clone.RoutePath = RoutePath.ToArray();
+        clone.ProviderTargets = ProviderTargets.ToArray();
         // Only the array is copied; the clone still holds the same InternetRelayPeerInfo objects,
         // so a change to a peer shows in both.
         clone.Peers = Peers.ToArray();

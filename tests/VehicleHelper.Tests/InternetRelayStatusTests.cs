@@ -9,6 +9,7 @@ public class InternetRelayStatusTests
         {
             ProxyEndpoints = ["a:1"],
             RoutePath = ["n1"],
+            ProviderTargets = ["t:1"],
             Peers = [new InternetRelayPeerInfo { NodeId = "peer" }],
             Upstream = new InternetRelayUpstreamInfo { NodeId = "up" }
         };
@@ -23,5 +24,8 @@ public class InternetRelayStatusTests
         Assert.Equal(["a:1"], clone.ProxyEndpoints);
         Assert.Equal(["n1"], clone.RoutePath);
         Assert.Equal("up", clone.Upstream!.NodeId);
+
+        clone.ProviderTargets[0] = "t:2";
+        Assert.Equal(["t:1"], status.ProviderTargets);
     }
 }
