@@ -51,12 +51,17 @@ public sealed class TerminalHandlerPty
         {
             try
             {
-                string snapshot = GetHumanTerminalSnapshotRaw();
-                if (!string.IsNullOrEmpty(snapshot))
-                    EnqueueTerminalOutput(snapshot);
+                IDisposable subscription;
+                lock (SessionSync)
+                {
+                    string snapshot = GetHumanTerminalSnapshotRaw();
+                    if (!string.IsNullOrEmpty(snapshot))
+                        EnqueueTerminalOutput(snapshot);
 
-                using IDisposable subscription = SubscribeHumanTerminalOutput(text => EnqueueTerminalOutput(text));
-                await ReceiveLoop();
+                    subscription = SubscribeHumanTerminalOutput(text => EnqueueTerminalOutput(text));
+                }
+                using (subscription)
+                    await ReceiveLoop();
             }
             catch (Exception ex) when (IsExpectedSocketClosure(ex))
             {
