@@ -95,8 +95,6 @@ internal static class TerminalRenderer
             return;
 
         ResolveColors(attributes, isCursor, out int foreground, out _);
-        int cellWidth = CellWidth;
-        int cellHeight = CellHeight;
         bool bold = TerminalCellAttributes.Has(attributes, BoldFlag);
 
         if (ch != ' ' && ch != '\0')
@@ -110,8 +108,8 @@ internal static class TerminalRenderer
 
         if (TerminalCellAttributes.Has(attributes, UnderlineFlag))
         {
-            int underlineWidth = TerminalCharWidth.IsWide(ch) ? cellWidth * 2 : cellWidth;
-            FillRect(pixels, stride, x, y + cellHeight - 2, underlineWidth, 1, foreground);
+            int underlineWidth = TerminalCharWidth.IsWide(ch) ? CellWidth * 2 : CellWidth;
+            FillRect(pixels, stride, x, y + CellHeight - 2, underlineWidth, 1, foreground);
         }
     }
 
@@ -126,8 +124,7 @@ internal static class TerminalRenderer
     private static void BlendGlyph(byte[] pixels, int stride, TerminalGlyph glyph, int x, int y, int color, bool bold)
     {
         int width = CellWidth * glyph.Cells;
-        int height = CellHeight;
-        for (int rowIndex = 0; rowIndex < height; rowIndex++)
+        for (int rowIndex = 0; rowIndex < CellHeight; rowIndex++)
         {
             for (int colIndex = 0; colIndex < width; colIndex++)
             {
@@ -143,12 +140,10 @@ internal static class TerminalRenderer
 
     private static void DrawPlaceholder(byte[] pixels, int stride, int x, int y, int color)
     {
-        int cellWidth = CellWidth;
-        int cellHeight = CellHeight;
-        FillRect(pixels, stride, x + 1, y + 3, cellWidth - 2, 1, color);
-        FillRect(pixels, stride, x + 1, y + cellHeight - 5, cellWidth - 2, 1, color);
-        FillRect(pixels, stride, x + 1, y + 3, 1, cellHeight - 8, color);
-        FillRect(pixels, stride, x + cellWidth - 2, y + 3, 1, cellHeight - 8, color);
+        FillRect(pixels, stride, x + 1, y + 3, CellWidth - 2, 1, color);
+        FillRect(pixels, stride, x + 1, y + CellHeight - 5, CellWidth - 2, 1, color);
+        FillRect(pixels, stride, x + 1, y + 3, 1, CellHeight - 8, color);
+        FillRect(pixels, stride, x + CellWidth - 2, y + 3, 1, CellHeight - 8, color);
     }
 
     private static void FillBackground(byte[] pixels, int color)
@@ -243,7 +238,7 @@ internal static class TerminalRenderer
 
         byte[] compressed = ZlibCompress(filtered);
         using MemoryStream stream = new();
-        stream.Write([(byte)137, 80, 78, 71, 13, 10, 26, 10]);
+        stream.Write([137, 80, 78, 71, 13, 10, 26, 10]);
         byte[] header = new byte[13];
         WriteBigEndian(header, 0, width);
         WriteBigEndian(header, 4, height);
